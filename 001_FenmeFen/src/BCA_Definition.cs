@@ -119,7 +119,7 @@ namespace FenmeFen
             if (topNodeStream != null)
                 _topTreeNodeImage = Image.FromStream(topNodeStream);
             else
-                _topTreeNodeImage = new Bitmap(Ixdalin_CommonPluginFiles.Properties.Resources.Ixdalin_TopNode_16);
+                _topTreeNodeImage = new Bitmap(FenmeFen.Properties.Resources.Ixdalin_TopNode_16);
         }
 
 
@@ -147,6 +147,8 @@ namespace FenmeFen
         {
             if (EnvironmentManager.Instance.EnvironmentType == EnvironmentType.SmartClient)
             {
+                if (_viewItemToolbarPlugins.Count == 0)
+                    _viewItemToolbarPlugins.Add(new BIT_ViewItemToolbarPlugin());
                 _backgroundPlugins.Add(new BIT_Background());
             }
             _optionsDialogPlugins.Add(new BIT_OptionsDialogPlugin());

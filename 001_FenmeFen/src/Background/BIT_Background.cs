@@ -781,8 +781,7 @@ namespace FenmeFen.Background
 
                     // An existing entry is replaced by a fresh camera object that carries the new
                     // sources, so the old decoder and shapes are dropped. A camera seen for the
-                    // first time gets an entry with no sources, so its live and replay sources are
-                    // not stored.
+                    // first time gets an entry that carries them too.
                     if (_cameraInfoLookUptable.ContainsKey(cameraFQID)) // create a new cam obj
                     {
                         BIT_CameraObj value = null;
@@ -816,6 +815,8 @@ namespace FenmeFen.Background
                     else
                     {
                         var camObj = new BIT_CameraObj();
+                        camObj.metadataSource = liveSrc;
+                        camObj.metadataReplaySource = replaySrc;
 
                         _cameraInfoLookUptable.TryAdd(cameraFQID, camObj);
                     }
@@ -879,6 +880,7 @@ namespace FenmeFen.Background
                     // With no matching camera, or after the camera entry was replaced, the packet
                     // is ignored.
                     CVCDDecoder vcd = _cameraInfoLookUptable[availTuples[0]]._vcdDec;
+                    _cameraInfoLookUptable[availTuples[0]].clearBoundingBox();
 
                     // try to decode packet
                     try
@@ -901,7 +903,7 @@ namespace FenmeFen.Background
 
                             // The toolbar is re-enabled on every packet from a dome that is not
                             // off. EnableToolBar itself sends nothing outside live mode.
-                            if (vcd.getDomeStatus() != EVCD_DomeStatus.OFF)
+                            if (vcd.getDomeStatus() != EVCD_DomeStatus.e_dome_off)
                             {
                                 EnableToolBar(imageViewerAddOn.CameraFQID);
                             }

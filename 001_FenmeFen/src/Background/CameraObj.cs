@@ -9,8 +9,6 @@ using VideoOS.Platform;
 using VideoOS.Platform.Client;
 using VideoOS.Platform.Data;
 using VideoOS.Platform.Live;
-using VideoOS.Platform.Util;
-using Ixdalin_CommonPluginFiles.Client;
 
 namespace FenmeFen.Background
 {
@@ -66,12 +64,12 @@ namespace FenmeFen.Background
         /// <summary>
         /// is the Ixdalin PTZ Decoder in auto or click-to-track mode
         /// </summary>
-        public EVCD_TrackerState _trackerState = EVCD_TrackerState.NOT_INITIALIZED;
+        public EVCD_TrackerState _trackerState = EVCD_TrackerState.e_autotracking_undetermined_mode;
 
         /// <summary>
         /// Status of the Dome Camera Device
         /// </summary>
-        public EVCD_DomeStatus _domeStatus = EVCD_DomeStatus.EVCD_DomeStatus_NOT_AVAILABLE;
+        public EVCD_DomeStatus _domeStatus = EVCD_DomeStatus.e_dome_not_available;
 
         /// <summary>
         /// The Metadata Source (Server) associated with the incoming Live Stream

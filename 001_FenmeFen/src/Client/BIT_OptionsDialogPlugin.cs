@@ -80,7 +80,7 @@ namespace FenmeFen.Client
                 data.IsClosable = true;
                 data.MessageType = SmartClientMessageDataType.Warning;
 
-                Message message = new Message("SmartClient.SmartClientMessageCommand", data);
+                VideoOS.Platform.Messaging.Message message = new VideoOS.Platform.Messaging.Message("SmartClient.SmartClientMessageCommand", data);
                 EnvironmentManager.Instance.SendMessage(message);
 
                 // After this early return nothing is loaded, so the statics keep their previous

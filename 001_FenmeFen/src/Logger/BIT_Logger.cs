@@ -31,6 +31,7 @@ namespace FenmeFen.Logger
 
         public static void Log(string msg)
         {
+            File.AppendAllText(filePath, msg + Environment.NewLine);
         }
     }
 }

@@ -22,6 +22,7 @@ internal partial class Module1
     internal static unsafe delegate*<void>* ps;
     internal static uint pp;
 
+    // No DllMain call is under way.
     internal static int __scrt_native_dllmain_reason = -1;
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 

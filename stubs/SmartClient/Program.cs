@@ -64,8 +64,7 @@ namespace SmartClient
         {
             // The client's main window: the plug-in draws only while a form is open.
             var mainWindow = new Form { Text = "Smart Client" };
-            mainWindow.CreateControl();
-            IntPtr handle = mainWindow.Handle;
+            mainWindow.Show();
 
             foreach (BackgroundPlugin part in definition.BackgroundPlugins)
                 part.Init();
@@ -128,7 +127,7 @@ namespace SmartClient
             viewer.OnRecordedImageReceived(first);
             Step("recorded image at the first packet's time", viewer);
             viewer.OnClose();
-            mainWindow.Dispose();
+            mainWindow.Close();
         }
 
         private static void Step(string step, ImageViewerAddOn viewer)

@@ -28,8 +28,8 @@ namespace ipp_dotnet__vcd_decoder
   internal static class CVCDAlarmTypeHelper
   {
     /// <summary>
-    /// Every alarm code that Module1.MapAlarmType names, keyed by code. Codes it does not name fall
-    /// to FRAME there and are left out.
+    /// Every alarm code that Module1.MapAlarmType names, keyed by code; its cases end at code 42.
+    /// Codes it does not name fall to FRAME there and are left out.
     /// </summary>
     public static IDictionary<uint, CVCDDecoder.CVCDAlarmTypes> getAlarmTypes()
     {

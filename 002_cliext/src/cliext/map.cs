@@ -59,12 +59,19 @@ namespace cliext
             return low;
         }
 
-        private MapNode<TKey, TValue> node(TKey key)
+        /// <summary>
+        /// The node that holds key; when there is none, null, or a new node in its place if insert.
+        /// </summary>
+        private MapNode<TKey, TValue> node(TKey key, bool insert = false)
         {
             int index = lower_bound(key);
             if (index < _Mynodes.Count && !_Mycomp(key, _Mynodes[index]._Mykey))
                 return _Mynodes[index];
-            return null;
+            if (!insert)
+                return null;
+            var added = new MapNode<TKey, TValue> { _Mykey = key };
+            _Mynodes.Insert(index, added);
+            return added;
         }
 
         public MapIterator find(TKey key)
@@ -74,24 +81,8 @@ namespace cliext
 
         public TValue this[TKey key]
         {
-            get
-            {
-                MapNode<TKey, TValue> found = node(key);
-                if (found == null)
-                {
-                    found = new MapNode<TKey, TValue> { _Mykey = key };
-                    _Mynodes.Insert(lower_bound(key), found);
-                }
-                return found._Myval;
-            }
-            set
-            {
-                MapNode<TKey, TValue> found = node(key);
-                if (found == null)
-                    _Mynodes.Insert(lower_bound(key), new MapNode<TKey, TValue> { _Mykey = key, _Myval = value });
-                else
-                    found._Myval = value;
-            }
+            get => node(key, true)._Myval;
+            set => node(key, true)._Myval = value;
         }
 
         public ICollection<TKey> Keys => _Mynodes.ConvertAll(n => n._Mykey);

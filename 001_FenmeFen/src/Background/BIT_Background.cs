@@ -1194,7 +1194,7 @@ namespace FenmeFen.Background
         /// <param name="x"></param>
         /// <param name="y"></param>
         /// <returns></returns>
-        public bool is_point_inside(Box b1, double x, double y)
+        public static bool is_point_inside(Box b1, double x, double y)
         {
             // Bounds are inclusive on all sides and assume _x1 <= _x2 and _y1 <= _y2.
             if (x >= b1._x1 && x <= b1._x2 && y >= b1._y1 && y <= b1._y2)

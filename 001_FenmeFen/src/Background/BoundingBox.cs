@@ -41,7 +41,7 @@ namespace FenmeFen.Background
         }
 
         /// <summary>
-        /// The box that holds the relative point, bounds included, or null.
+        /// The box that holds the relative point, as BIT_Background.is_point_inside tests it, or null.
         /// </summary>
         public Box? query_with_point(double x, double y)
         {
@@ -49,7 +49,7 @@ namespace FenmeFen.Background
             {
                 foreach (Box b in _boxes)
                 {
-                    if (x >= b._x1 && x <= b._x2 && y >= b._y1 && y <= b._y2)
+                    if (BIT_Background.is_point_inside(b, x, y))
                         return b;
                 }
             }

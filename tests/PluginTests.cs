@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.CompilerServices;
 using FenmeFen.Background;
 using FenmeFen.Client;
 using FenmeFen.Logger;
@@ -102,6 +103,30 @@ namespace FenmeFen.Tests
             var reloadedPage = (BIT_OptionsUserControl)reloaded.GenerateUserControl();
             Assert.False(reloadedPage.EnablePlugin);
             Assert.Equal("#102030", reloadedPage.ColorAlarmObject);
+        }
+
+        [Fact]
+        public void ClosedOptionsPageLeavesLaterSettingsAloneWhenCollected()
+        {
+            SaveAndCloseAnOptionsPage();
+            var options = NewOptions();
+            options.SetProperty("FenmeFen.propEnabled", "False");
+            options.SaveProperties(true);
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            NewOptions();
+
+            Assert.False(BIT_OptionsDialogPlugin.EnablePlugin);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void SaveAndCloseAnOptionsPage()
+        {
+            var options = new BIT_OptionsDialogPlugin();
+            options.GenerateUserControl();
+            options.SaveChanges();
+            options.Close();
         }
 
         [Fact]

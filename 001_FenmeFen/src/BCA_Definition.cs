@@ -115,7 +115,7 @@ namespace FenmeFen
                 _treeNodeImage = new Bitmap(FenmeFen.Properties.Resources.Ixdalin_IntelligentTracker_16);
             }
 
-            Stream topNodeStream = myAssembly.GetManifestResourceStream(nameSpace + @"Resources.Ixdalin_TopNode_16.png");
+            Stream topNodeStream = myAssembly.GetManifestResourceStream(nameSpace + @".Resources.Ixdalin_TopNode_16.png");
             if (topNodeStream != null)
                 _topTreeNodeImage = Image.FromStream(topNodeStream);
             else

@@ -368,6 +368,12 @@ internal partial class Module1
                     Module1.DeleteArray(zones, byteCount);
                 }
             }
+            // A previous extra array is released before its address is replaced.
+            int previousAddress = *(int*)((IntPtr)self + 132);
+            if (previousAddress != 0)
+            {
+                Module1.DeleteArray((void*)previousAddress);
+            }
             *(int*)((IntPtr)self + 132) = (int)result;
         }
         else
@@ -1488,9 +1494,9 @@ internal partial class Module1
                     }
                     catch (OutOfMemoryException)
                     {
-                        // If the larger growth cannot be allocated, a small fixed growth is tried
-                        // instead before giving up.
-                        IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 8)));
+                        // If the larger growth cannot be allocated, a small fixed growth of four
+                        // entries (16 bytes) is tried instead before giving up.
+                        IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4 + 16)));
                         end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);
                         begin = (delegate*<void>*)grown.ToPointer();
                         *__pexit_list_size = *__pexit_list_size + 4u;

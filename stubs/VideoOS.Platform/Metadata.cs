@@ -58,6 +58,13 @@ namespace VideoOS.Platform.Live
             LiveStatusEvent?.Invoke(this, new LiveStatusEventArgs());
         }
 
+        /// <summary>A closed source gets no more content.</summary>
+        public void Close()
+        {
+            lock (Opened)
+                Opened.Remove(this);
+        }
+
         /// <summary>The host pushes content to every started source opened on the item.</summary>
         public static void Push(Item item, MetadataContent content)
         {

@@ -69,7 +69,7 @@ namespace FenmeFen.Background
             _groomingTimer.Elapsed -= _groomingTimer_Elapsed;
             ClientControl.Instance.NewImageViewerControlEvent -= NewImageViewerControlEvent;
             EnvironmentManager.Instance.UnRegisterReceiver(_applicationModeReceiver);
-
+            EnvironmentManager.Instance.UnRegisterReceiver(_themeChangedReceiver);
         }
 
 
@@ -121,6 +121,7 @@ namespace FenmeFen.Background
             }
             catch (Exception e)
             {
+                EnvironmentManager.Instance.Log(true, LoggingLevel.LOG_CLIENT, "BIT: Could not Init: " + e.ToString());
             }
 
         }
@@ -313,17 +314,21 @@ namespace FenmeFen.Background
         }
 
         /// <summary>
-        /// Unhooks recorded, start and stop events, but not the property-changed and mouse
-        /// handlers. The viewer's overlay is removed before the viewer is forgotten.
+        /// Unhooks every viewer and mouse event. The viewer's overlay is removed before the viewer
+        /// is forgotten, and when no other viewer shows its camera, the camera entry is dropped
+        /// and its live source closed.
         /// </summary>
         private void ImageViewerAddOn_WhenClosed(object sender, EventArgs e)
         {
             ImageViewerAddOn cameraViewer = sender as ImageViewerAddOn;
             if (cameraViewer != null)
             {
+                cameraViewer.PropertyChangedEvent -= ImageViewerAddOn_PropertyChangedEvent;
                 cameraViewer.RecordedImageReceivedEvent -= ImageViewerAddOn_RecordedImageReceivedEvent;
+                cameraViewer.CloseEvent -= ImageViewerAddOn_WhenClosed;
                 cameraViewer.StartLiveEvent -= ImageViewerAddOn_StartLiveEvent;
                 cameraViewer.StopLiveEvent -= ImageViewerAddOn_StopLiveEvent;
+                UnRegisterMouseEvents(cameraViewer);
 
                 lock (_OverlayLookupUptable)
                 {
@@ -339,6 +344,12 @@ namespace FenmeFen.Background
                     if (_activeImageViewerAddOns.Contains(cameraViewer))
                     {
                         _activeImageViewerAddOns.Remove(cameraViewer);
+                    }
+
+                    if (cameraViewer.CameraFQID != null && !_activeImageViewerAddOns.Any(a => cameraViewer.CameraFQID.Equals(a.CameraFQID))
+                        && _cameraInfoLookUptable.TryRemove(cameraViewer.CameraFQID, out BIT_CameraObj closedCamera) && closedCamera.metadataSource != null)
+                    {
+                        closedCamera.metadataSource.Close();
                     }
                 }
 
@@ -521,7 +532,7 @@ namespace FenmeFen.Background
 
         /// <summary>
         /// Only camera view items get metadata. Viewers whose setup fails are still tracked and get
-        /// an overlay, but receive no events.
+        /// an overlay, but receive no events. A viewer whose setup throws is logged and left out.
         /// </summary>
         private void NewImageViewerControlEvent(ImageViewerAddOn imageViewerAddOn)
         {
@@ -542,6 +553,7 @@ namespace FenmeFen.Background
             }
             catch (Exception e)
             {
+                EnvironmentManager.Instance.Log(true, LoggingLevel.LOG_CLIENT, "BIT: Could not set up the camera view: " + e.ToString());
             }
         }
 
@@ -780,13 +792,18 @@ namespace FenmeFen.Background
                 {
 
                     // An existing entry is replaced by a fresh camera object that carries the new
-                    // sources, so the old decoder and shapes are dropped. A camera seen for the
-                    // first time gets an entry that carries them too.
+                    // sources, so the old live source is closed and the old decoder and shapes are
+                    // dropped. A camera seen for the first time gets an entry that carries them too.
                     if (_cameraInfoLookUptable.ContainsKey(cameraFQID)) // create a new cam obj
                     {
                         BIT_CameraObj value = null;
 
                         var removeSucc = _cameraInfoLookUptable.TryRemove(cameraFQID, out value);
+                        // The replaced entry's live source is closed, so it stops streaming.
+                        if (value != null && value.metadataSource != null)
+                        {
+                            value.metadataSource.Close();
+                        }
                         var newCamObj = new BIT_CameraObj();
 
                         newCamObj.metadataSource = liveSrc;
@@ -827,7 +844,7 @@ namespace FenmeFen.Background
 
                         // The handler captures this specific viewer, so content from this source
                         // is always drawn on the viewer that installed it. The handler is never
-                        // detached in this class.
+                        // detached; the source is closed when its entry is replaced or released.
                         liveSrc.LiveContentEvent += (sender, e) =>
                         {
                             OnLiveContentEvent(sender, e, imageViewerAddOn);
@@ -1080,6 +1097,10 @@ namespace FenmeFen.Background
                                     2, 2
                                 };
                             }
+                            else
+                            {
+                                camerObject._shapes[index].ClearValue(Shape.StrokeDashArrayProperty);
+                            }
 
                             shapesOverlayToDraw.Add(camerObject._shapes[index]);
                             shapesOverlayToDraw.Add(camerObject._trajectory[index]);
@@ -1106,7 +1127,7 @@ namespace FenmeFen.Background
                             // example, a point at (1.2, 0.5) gives 0 degrees and the marker sits
                             // on the right edge. A point at (0.5, 1.2) gives 90 degrees and the
                             // marker sits on the bottom edge.
-                            if (obj.m_traj.Count > 0)
+                            if (obj.m_shape.Count > 0)
                             {
                                 double dy = obj.m_shape[0].Value - 0.5;
                                 double dx = obj.m_shape[0].Key - 0.5;
@@ -1176,7 +1197,10 @@ namespace FenmeFen.Background
 
                     index++;
                 }
-                camerObject._overlayUpdateTime = DateTime.Now;
+                if (camerObject != null)
+                {
+                    camerObject._overlayUpdateTime = DateTime.Now;
+                }
 
                 // A viewer with no registered shapes overlay, for example one already closed,
                 // still updates its camera object's shapes but shows nothing.

@@ -52,14 +52,25 @@ namespace FenmeFen.Client
 
         private BIT_OptionsUserControl _userControl = null;
         private bool _proertiesAvailable = true;
+        private bool _changesPending = false;
 
         /// <summary>
-        /// The settings are also written when the object is collected. This covers values changed
-        /// in SaveChanges when Close never ran.
+        /// The settings are also written when the object is collected, but only values changed in
+        /// SaveChanges that no Close has written yet. A failure here must not end the process.
         /// </summary>
         ~BIT_OptionsDialogPlugin()
         {
-            DumpProperties();
+            if (_changesPending)
+            {
+                try
+                {
+                    DumpProperties();
+                }
+                catch
+                {
+                    // do nothing
+                }
+            }
             _userControl = null;
         }
 
@@ -84,7 +95,8 @@ namespace FenmeFen.Client
                 EnvironmentManager.Instance.SendMessage(message);
 
                 // After this early return nothing is loaded, so the statics keep their previous
-                // values, which are false and null on first use.
+                // values, which are false and null on first use. They are never written back.
+                _proertiesAvailable = false;
                 return;
             }
 
@@ -184,9 +196,14 @@ namespace FenmeFen.Client
 
         /// <summary>
         /// Every value is set before SaveProperties runs, so all keys are persisted together.
+        /// Nothing is written when the properties were never loaded.
         /// </summary>
         private void DumpProperties()
         {
+            if (!_proertiesAvailable)
+            {
+                return;
+            }
             base.SetProperty(propEnabled, EnablePlugin.ToString());
 
             base.SetProperty(propColorRegularObject, ColorRegularObject);
@@ -198,6 +215,7 @@ namespace FenmeFen.Client
             base.SetProperty(propColorThermalObject, ColorThermalObject);
             base.SetProperty(propColorOOB, ColorOutOfBounds);
             base.SaveProperties(true);
+            _changesPending = false;
         }
 
         public override Guid Id
@@ -232,6 +250,7 @@ namespace FenmeFen.Client
                 ColorThermalAlarmObject = _userControl.ColorThermalAlarmObject;
                 ColorThermalObject = _userControl.ColorThermalObject;
                 ColorOutOfBounds = _userControl.ColorOutOfBounds;
+                _changesPending = true;
             }
             _userControl = null;
             return true;

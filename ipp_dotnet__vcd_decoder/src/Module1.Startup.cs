@@ -8,58 +8,58 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
     // The module is loaded.
-    internal static bool ov;
+    internal static bool Loaded;
     // The per-process part is initialized.
-    internal static bool ox;
+    internal static bool InitializedPerProcess;
     // Load references, released by OnDomainUnload.
-    internal static int oy;
+    internal static int LoadReferences;
     // The native runtime was started.
-    internal static bool pb;
+    internal static bool NativeRuntimeStarted;
     // The native part is initialized.
-    internal static bool pe;
+    internal static bool InitializedNative;
     // The process exit list: encoded begin and end, and its capacity in entries.
-    internal static unsafe delegate*<void>* po;
-    internal static unsafe delegate*<void>* ps;
-    internal static uint pp;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
+    internal static unsafe delegate*<void>* __onexitend_m;
+    internal static uint __exit_list_size;
 
     // No DllMain call is under way.
     internal static int __scrt_native_dllmain_reason = -1;
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 
     // Whether the module has a per-process part, and whether it has a native one.
-    internal static bool uf() => true;
-    internal static bool ug() => false;
+    internal static bool HasPerProcess() => true;
+    internal static bool HasNative() => false;
 
-    // Initializes the default domain.
-    internal static void uj()
+    // Initializes the per-process part in the default domain.
+    internal static void InitializePerProcess()
     {
-        Module1.ox = true;
+        Module1.InitializedPerProcess = true;
     }
 
-    internal static unsafe void ux(Runtime2.LanguageSupport* self)
+    internal static unsafe void InitializeModule(Runtime2.LanguageSupport* self)
     {
         Module1.FailDefaultDomainLoad(self);
         Module1.RegisterUnloadEvents(self);
-        Module1.ov = true;
+        Module1.Loaded = true;
     }
 
     // The last load reference is gone.
-    internal static void va()
+    internal static void UnloadModule()
     {
-        Module1.ov = false;
+        Module1.Loaded = false;
     }
 
-    internal static unsafe void vn(object value)
+    internal static unsafe void AllocGlobalLock(object value)
     {
         Module1.FlsValueHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
-    internal static unsafe object vo()
+    internal static unsafe object GetGlobalLock()
     {
         return Module1.FlsValueHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(Module1.FlsValueHandle)).Target;
     }
 
-    internal static unsafe void vp()
+    internal static unsafe void FreeGlobalLock()
     {
         if (Module1.FlsValueHandle != null)
         {
@@ -75,7 +75,7 @@ internal partial class Module1
 
     internal static unsafe void _exit_callback()
     {
-        Module1.RunExitList(ref Module1.po, ref Module1.ps);
+        Module1.RunExitList(ref Module1.__onexitbegin_m, ref Module1.__onexitend_m);
     }
 
     /// <summary>

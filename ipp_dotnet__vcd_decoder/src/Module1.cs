@@ -1095,13 +1095,13 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool NeedsNativeExit()
     {
-        return (Module1.uf() && !Module1.ox) || (Module1.ug() && !Module1.pe && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
+        return (Module1.HasPerProcess() && !Module1.InitializedPerProcess) || (Module1.HasNative() && !Module1.InitializedNative && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLoaded()
     {
-        return Module1.ov;
+        return Module1.Loaded;
     }
 
     internal static void ResetHandlerRegistrations()
@@ -1143,7 +1143,7 @@ internal partial class Module1
     internal static unsafe void FailDefaultDomainLoad(Runtime2.LanguageSupport* self)
     {
         Module1.SetLoadError((ErrorHandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        Module1.uj();
+        Module1.InitializePerProcess();
     }
 
     [SecurityCritical]
@@ -1164,16 +1164,16 @@ internal partial class Module1
     internal static unsafe int OnProcessExit(void* cookie)
     {
         // The exit callbacks run before the flags are cleared. The CRT is shut down with _cexit
-        // only if pb shows it was started.
+        // only if NativeRuntimeStarted shows it was started.
         Module1._exit_callback();
-        Module1.ox = false;
-        if (Module1.pb)
+        Module1.InitializedPerProcess = false;
+        if (Module1.NativeRuntimeStarted)
         {
             Module1._cexit();
             Module1.__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
-            Module1.pb = false;
+            Module1.NativeRuntimeStarted = false;
         }
-        Module1.pe = false;
+        Module1.InitializedNative = false;
         return 0;
     }
 
@@ -1187,12 +1187,12 @@ internal partial class Module1
         if (Module1.HandlerRegistrations != 0 && Interlocked.Exchange(ref Module1.UnloadHandlerRunning, 1) == 0)
         {
             // The decrement result is captured before the callbacks run, and only the caller that
-            // brings the count to zero goes on to call va.
-            bool lastReference = Interlocked.Decrement(ref Module1.oy) == 0;
+            // brings the count to zero goes on to call UnloadModule.
+            bool lastReference = Interlocked.Decrement(ref Module1.LoadReferences) == 0;
             Module1.RunAppExitCallback();
             if (lastReference)
             {
-                Module1.va();
+                Module1.UnloadModule();
             }
         }
     }
@@ -1204,11 +1204,11 @@ internal partial class Module1
     {
         try
         {
-            bool lastReference = Interlocked.Decrement(ref Module1.oy) == 0;
+            bool lastReference = Interlocked.Decrement(ref Module1.LoadReferences) == 0;
             Module1.RunAppExitCallback();
             if (lastReference)
             {
-                Module1.va();
+                Module1.UnloadModule();
             }
         }
         catch (System.Exception nestedException)
@@ -1255,10 +1255,10 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref Module1.oy);
+                Interlocked.Increment(ref Module1.LoadReferences);
                 flag = true;
             }
-            Module1.ux(self);
+            Module1.InitializeModule(self);
         }
         catch (System.Exception innerException)
         {
@@ -1343,7 +1343,7 @@ internal partial class Module1
     internal static unsafe void SetFlsValue(object value)
     {
         Module1.FlsValueHandle = null;
-        Module1.vn(value);
+        Module1.AllocGlobalLock(value);
     }
 
     [SecurityCritical]
@@ -1351,7 +1351,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasFlsValue()
     {
-        return Module1.vo() != null;
+        return Module1.GetGlobalLock() != null;
     }
 
     [SecurityCritical]
@@ -1373,10 +1373,11 @@ internal partial class Module1
     internal static void ReleaseFlsValue()
     {
         Module1.LockDepth--;
-        // vp runs only when the outermost scope ends. Unbalanced calls push the depth below zero.
+        // FreeGlobalLock runs only when the outermost scope ends. Unbalanced calls push the depth
+        // below zero.
         if (Module1.LockDepth == 0)
         {
-            Module1.vp();
+            Module1.FreeGlobalLock();
         }
     }
 
@@ -1384,14 +1385,14 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static void EnterFlsLock()
     {
-        Monitor.Enter(Module1.vo());
+        Monitor.Enter(Module1.GetGlobalLock());
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static void ExitFlsLock()
     {
-        Monitor.Exit(Module1.vo());
+        Monitor.Exit(Module1.GetGlobalLock());
     }
 
     [SecurityCritical]
@@ -1536,9 +1537,9 @@ internal partial class Module1
             // 128 bytes hold 32 four-byte entries, which matches the initial list size stored
             // alongside.
             IntPtr intPtr = Marshal.AllocHGlobal(128);
-            Module1.po = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());
-            Module1.ps = Module1.po;
-            Module1.pp = 32u;
+            Module1.__onexitbegin_m = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());
+            Module1.__onexitend_m = Module1.__onexitbegin_m;
+            Module1.__exit_list_size = 32u;
             result = 1;
         }
         return result;

@@ -51,20 +51,20 @@ internal partial class Module1
 
     internal static unsafe void AllocGlobalLock(object value)
     {
-        Module1.FlsValueHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+        Module1.GlobalLockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
     internal static unsafe object GetGlobalLock()
     {
-        return Module1.FlsValueHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(Module1.FlsValueHandle)).Target;
+        return Module1.GlobalLockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(Module1.GlobalLockHandle)).Target;
     }
 
     internal static unsafe void FreeGlobalLock()
     {
-        if (Module1.FlsValueHandle != null)
+        if (Module1.GlobalLockHandle != null)
         {
-            GCHandle.FromIntPtr(new IntPtr(Module1.FlsValueHandle)).Free();
-            Module1.FlsValueHandle = null;
+            GCHandle.FromIntPtr(new IntPtr(Module1.GlobalLockHandle)).Free();
+            Module1.GlobalLockHandle = null;
         }
     }
 

@@ -33,7 +33,7 @@ internal partial class Module1
     internal static unsafe delegate*<void>* __onexitend_app_domain;
 
     [FixedAddressValueType]
-    internal static unsafe void* FlsValueHandle;
+    internal static unsafe void* GlobalLockHandle;
 
     [FixedAddressValueType]
     internal static int LockDepth;
@@ -1329,38 +1329,38 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe System.ValueType GetFlsValue()
+    internal static unsafe System.ValueType GetGlobalLockHandle()
     {
-        if (Module1.FlsValueHandle != null)
+        if (Module1.GlobalLockHandle != null)
         {
-            return (System.ValueType)GCHandle.FromIntPtr(new IntPtr(Module1.FlsValueHandle));
+            return (System.ValueType)GCHandle.FromIntPtr(new IntPtr(Module1.GlobalLockHandle));
         }
         return null;
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void SetFlsValue(object value)
+    internal static unsafe void SetGlobalLock(object value)
     {
-        Module1.FlsValueHandle = null;
+        Module1.GlobalLockHandle = null;
         Module1.AllocGlobalLock(value);
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool HasFlsValue()
+    internal static bool HasGlobalLock()
     {
         return Module1.GetGlobalLock() != null;
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void EnsureFlsValue()
+    internal static void EnsureGlobalLock()
     {
-        if (!Module1.HasFlsValue())
+        if (!Module1.HasGlobalLock())
         {
-            Module1.SetFlsValue(new object());
+            Module1.SetGlobalLock(new object());
             Module1.LockDepth = 0;
         }
         // LockDepth counts nested scopes. The value is created, and the depth reset to 0, only
@@ -1370,7 +1370,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void ReleaseFlsValue()
+    internal static void ReleaseGlobalLock()
     {
         Module1.LockDepth--;
         // FreeGlobalLock runs only when the outermost scope ends. Unbalanced calls push the depth
@@ -1383,14 +1383,14 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void EnterFlsLock()
+    internal static void EnterGlobalLock()
     {
         Monitor.Enter(Module1.GetGlobalLock());
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static void ExitFlsLock()
+    internal static void ExitGlobalLock()
     {
         Monitor.Exit(Module1.GetGlobalLock());
     }
@@ -1398,14 +1398,14 @@ internal partial class Module1
     [SecurityCritical]
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool TryEnterFlsLock()
+    internal static bool TryEnterGlobalLock()
     {
         bool flag = false;
         // Locking is skipped when no lock object exists, and the return value tells the caller
         // whether a matching exit is due.
-        if (Module1.HasFlsValue())
+        if (Module1.HasGlobalLock())
         {
-            Module1.EnterFlsLock();
+            Module1.EnterGlobalLock();
             flag = true;
         }
         return flag;
@@ -1414,12 +1414,12 @@ internal partial class Module1
     [SecurityCritical]
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool TryExitFlsLock()
+    internal static bool TryExitGlobalLock()
     {
         bool flag = false;
-        if (Module1.HasFlsValue())
+        if (Module1.HasGlobalLock())
         {
-            Module1.ExitFlsLock();
+            Module1.ExitGlobalLock();
             flag = true;
         }
         return flag;
@@ -1428,17 +1428,17 @@ internal partial class Module1
     [SecurityCritical]
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool AcquireFlsScope()
+    internal static bool AcquireGlobalLockScope()
     {
-        Module1.EnsureFlsValue();
-        return Module1.HasFlsValue();
+        Module1.EnsureGlobalLock();
+        return Module1.HasGlobalLock();
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static void EndFlsScope()
+    internal static void EndGlobalLockScope()
     {
-        Module1.ReleaseFlsValue();
+        Module1.ReleaseGlobalLock();
     }
 
     [SecurityCritical]
@@ -1450,7 +1450,7 @@ internal partial class Module1
         {
             return -1;
         }
-        if (Module1.TryEnterFlsLock() == expected)
+        if (Module1.TryEnterGlobalLock() == expected)
         {
             try
             {
@@ -1514,7 +1514,7 @@ internal partial class Module1
             }
             finally
             {
-                Module1.TryExitFlsLock();
+                Module1.TryExitGlobalLock();
             }
             // Returns 0 only when the function was actually appended. A null function, no lock, or
             // memory exhaustion gives -1.
@@ -1532,7 +1532,7 @@ internal partial class Module1
     {
         bool expected = true;
         int result = 0;
-        if (Module1.AcquireFlsScope() == expected)
+        if (Module1.AcquireGlobalLockScope() == expected)
         {
             // 128 bytes hold 32 four-byte entries, which matches the initial list size stored
             // alongside.
@@ -1550,7 +1550,7 @@ internal partial class Module1
     internal static unsafe int _initatexit_app_domain()
     {
         bool expected = true;
-        if (Module1.AcquireFlsScope() == expected)
+        if (Module1.AcquireGlobalLockScope() == expected)
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
             Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());

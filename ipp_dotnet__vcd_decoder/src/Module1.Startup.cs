@@ -36,7 +36,7 @@ internal partial class Module1
         Module1.InitializedPerProcess = true;
     }
 
-    internal static unsafe void InitializeModule(Runtime2.LanguageSupport* self)
+    internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* self)
     {
         Module1.FailDefaultDomainLoad(self);
         Module1.RegisterUnloadEvents(self);

@@ -9,25 +9,25 @@ using System.Threading;
 internal partial class Module1
 {
     [FixedAddressValueType]
-    internal static Runtime2.Progress ShutdownProgress;
+    internal static CrtImplementationDetails.Progress ShutdownProgress;
 
     [FixedAddressValueType]
     internal static int UnloadHandlerRunning;
 
     [FixedAddressValueType]
-    internal static Runtime2.Progress StartupProgress;
+    internal static CrtImplementationDetails.Progress StartupProgress;
 
     [FixedAddressValueType]
     internal static int HandlerRegistrations;
 
     [FixedAddressValueType]
-    internal static Runtime2.Progress UnloadProgress;
+    internal static CrtImplementationDetails.Progress UnloadProgress;
 
     [FixedAddressValueType]
     internal static bool StartupDone;
 
     [FixedAddressValueType]
-    internal static Runtime2.Progress ExitProgress;
+    internal static CrtImplementationDetails.Progress ExitProgress;
 
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* __onexitend_app_domain;
@@ -1049,22 +1049,22 @@ internal partial class Module1
 
     internal static void ThrowNestedException(System.Exception innerException, System.Exception nestedException)
     {
-        throw new Runtime2.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadError(string errorMessage)
     {
-        throw new Runtime2.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadErrorWithInner(string errorMessage, System.Exception innerException)
     {
-        throw new Runtime2.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterUninitializer(System.EventHandler handler)
     {
-        Runtime2.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     [SecuritySafeCritical]
@@ -1121,26 +1121,26 @@ internal partial class Module1
 
     internal static void ResetExitProgress()
     {
-        Module1.ExitProgress = Runtime2.Progress.NotStarted;
+        Module1.ExitProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetUnloadProgress()
     {
-        Module1.UnloadProgress = Runtime2.Progress.NotStarted;
+        Module1.UnloadProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetShutdownProgress()
     {
-        Module1.ShutdownProgress = Runtime2.Progress.NotStarted;
+        Module1.ShutdownProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     internal static void ResetStartupProgress()
     {
-        Module1.StartupProgress = Runtime2.Progress.NotStarted;
+        Module1.StartupProgress = CrtImplementationDetails.Progress.NotStarted;
     }
 
     [SecuritySafeCritical]
-    internal static unsafe void FailDefaultDomainLoad(Runtime2.LanguageSupport* self)
+    internal static unsafe void FailDefaultDomainLoad(CrtImplementationDetails.LanguageSupport* self)
     {
         Module1.SetLoadError((ErrorHandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         Module1.InitializePerProcess();
@@ -1148,7 +1148,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void RegisterUnloadEvents(Runtime2.LanguageSupport* self)
+    internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* self)
     {
         Module1.SetLoadError((ErrorHandleSlot*)self, "The C++ module failed to load during registration for the unload events.\n");
         Module1.RegisterUninitializer(new EventHandler(Module1.OnDomainUnload));
@@ -1200,7 +1200,7 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void ReleaseOnFailure(Runtime2.LanguageSupport* self, System.Exception innerException)
+    internal static unsafe void ReleaseOnFailure(CrtImplementationDetails.LanguageSupport* self, System.Exception innerException)
     {
         try
         {
@@ -1222,14 +1222,14 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe Runtime2.LanguageSupport* InitLanguageSupportHandle(Runtime2.LanguageSupport* self)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* InitLanguageSupportHandle(CrtImplementationDetails.LanguageSupport* self)
     {
         Module1.AllocErrorHandle((ErrorHandleSlot*)self);
         return self;
     }
 
     [SecurityCritical]
-    internal static unsafe void FreeLanguageSupportHandle(Runtime2.LanguageSupport* self)
+    internal static unsafe void FreeLanguageSupportHandle(CrtImplementationDetails.LanguageSupport* self)
     {
         Module1.FreeErrorHandle((ErrorHandleSlot*)self);
     }
@@ -1237,7 +1237,7 @@ internal partial class Module1
     [SecurityCritical]
     [DebuggerStepThrough]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-    internal static unsafe void LoadNativeModule(Runtime2.LanguageSupport* self)
+    internal static unsafe void LoadNativeModule(CrtImplementationDetails.LanguageSupport* self)
     {
         bool flag = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -1363,7 +1363,7 @@ internal partial class Module1
             Module1.SetGlobalLock(new object());
             Module1.LockDepth = 0;
         }
-        // LockDepth counts nested scopes. The value is created, and the depth reset to 0, only
+        // LockDepth counts nested scopes. The lock is created, and the depth reset to 0, only
         // when none exists yet.
         Module1.LockDepth++;
     }
@@ -1565,7 +1565,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(Runtime2.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     [SecurityCritical]

@@ -79,7 +79,7 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Iterator_base12 { }
 }
 
-namespace Runtime2
+namespace CrtImplementationDetails
 {
     /// <summary>
     /// Holds the handle of the load error message, read through ErrorHandleSlot.

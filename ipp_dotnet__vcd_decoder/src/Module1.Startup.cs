@@ -38,7 +38,7 @@ internal partial class Module1
 
     internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* self)
     {
-        Module1.FailDefaultDomainLoad(self);
+        Module1.InitializeDefaultAppDomain(self);
         Module1.RegisterUnloadEvents(self);
         Module1.Loaded = true;
     }

@@ -897,7 +897,7 @@ internal partial class Module1
         return Math.Pow(_Left, _Right);
     }
 
-    internal static unsafe uint* MaxPointerAlias(uint* _Left, uint* _Right)
+    internal static unsafe uint* MinPointer(uint* _Left, uint* _Right)
     {
         uint* result;
         // Returns the smaller of the two values, and the left one on ties.
@@ -1093,7 +1093,7 @@ internal partial class Module1
 
     [SecuritySafeCritical]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool NeedsNativeExit()
+    internal static bool NeedsInitialization()
     {
         return (Module1.HasPerProcess() && !Module1.InitializedPerProcess) || (Module1.HasNative() && !Module1.InitializedNative && Module1.__scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
     }
@@ -1140,7 +1140,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe void FailDefaultDomainLoad(CrtImplementationDetails.LanguageSupport* self)
+    internal static unsafe void InitializeDefaultAppDomain(CrtImplementationDetails.LanguageSupport* self)
     {
         Module1.SetLoadError((ErrorHandleSlot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         Module1.InitializePerProcess();

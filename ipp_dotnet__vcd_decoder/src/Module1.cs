@@ -327,7 +327,7 @@ internal partial class Module1
             int extraCount = number - 16;
             // Saturates instead of shifting when the count times 8 would overflow 32 bits. Since
             // number is a byte, extraCount is at most 239, so the shift path is always taken.
-            uint byteCount = ((uint)extraCount <= 536870911u) ? (uint)extraCount << 3 : uint.MaxValue;
+            uint byteCount = ((uint)extraCount <= uint.MaxValue / 8) ? (uint)extraCount << 3 : uint.MaxValue;
             FireZone* zones = (FireZone*)Module1.NewArray(byteCount);
             bool constructed = false;
             FireZone* result;
@@ -696,18 +696,9 @@ internal partial class Module1
     internal static unsafe sbyte* GetStringBuffer(StringStorage* self)
     {
         sbyte* ptr = (sbyte*)self;
-        byte isLong;
         // A capacity of 16 or more at offset 20 means the text is on the heap and the first 4
         // bytes hold its address. Below 16 the characters sit inline at the start of the object.
         if (16 <= *(uint*)((IntPtr)self + 20))
-        {
-            isLong = 1;
-        }
-        else
-        {
-            isLong = 0;
-        }
-        if (isLong != 0)
         {
             ptr = (sbyte*)*(int*)self;
         }
@@ -740,31 +731,13 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IsLongForm(StringRepresentation* self)
     {
-        byte isLong;
-        if (16 <= *(uint*)((IntPtr)self + 20))
-        {
-            isLong = 1;
-        }
-        else
-        {
-            isLong = 0;
-        }
-        return isLong != 0;
+        return 16 <= *(uint*)((IntPtr)self + 20);
     }
 
     internal static unsafe sbyte* GetStringRepresentationBuffer(StringRepresentation* self)
     {
         sbyte* ptr = (sbyte*)self;
-        byte isLong;
         if (16 <= *(uint*)((IntPtr)self + 20))
-        {
-            isLong = 1;
-        }
-        else
-        {
-            isLong = 0;
-        }
-        if (isLong != 0)
         {
             ptr = (sbyte*)*(int*)self;
         }
@@ -803,16 +776,7 @@ internal partial class Module1
     internal static unsafe void ResetStringStorage(StringStorage* self)
     {
         uint capacity = *(uint*)((IntPtr)self + 20);
-        byte isLong;
         if (16 <= capacity)
-        {
-            isLong = 1;
-        }
-        else
-        {
-            isLong = 0;
-        }
-        if (isLong != 0)
         {
             // The heap buffer was sized as capacity + 1 to hold the terminator, so the same count
             // is passed back to FreeBlock.
@@ -825,7 +789,7 @@ internal partial class Module1
 
     internal static unsafe uint MaxStringSize(StringStorage* self)
     {
-        return 2147483647u;
+        return int.MaxValue;
     }
 
     internal static unsafe uint* MaxPointer(uint* _Left, uint* _Right)
@@ -999,7 +963,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLessByte(byte _Left, byte _Right)
     {
-        return (uint)_Left < (uint)_Right;
+        return _Left < _Right;
     }
 
     internal static unsafe StringRepresentation._Bxty* PassThroughBxty(StringRepresentation._Bxty* self)
@@ -1023,16 +987,10 @@ internal partial class Module1
         // back-pointer. If the addition wraps, the size saturates to uint.MaxValue so the request
         // fails instead of returning a block that is too small.
         uint paddedSize = _Bytes + 35U;
-        uint size;
-        if (paddedSize > _Bytes)
+        if (paddedSize <= _Bytes)
         {
-            size = paddedSize;
+            paddedSize = uint.MaxValue;
         }
-        else
-        {
-            size = uint.MaxValue;
-        }
-        paddedSize = size;
         uint block = (uint)Module1.@new(paddedSize);
         if (block == 0U)
         {
@@ -1042,7 +1000,7 @@ internal partial class Module1
         // in the 4 bytes just below the returned pointer, where FreeBlock reads it back. For
         // example, a raw block at 0x1004 gives (0x1004 + 35) & ~31 = 0x1020, and 0x1004 is stored
         // at 0x101C.
-        void* ptr = (void*)((block + 35U) & 4294967264U);
+        void* ptr = (void*)((block + 35U) & ~31U);
         *(int*)((IntPtr)ptr - 4) = (int)block;
         return ptr;
     }
@@ -1444,13 +1402,12 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
     {
-        bool expected = true;
         delegate*<void> registered = null;
         if (func == null)
         {
             return -1;
         }
-        if (Module1.TryEnterGlobalLock() == expected)
+        if (Module1.TryEnterGlobalLock())
         {
             try
             {
@@ -1530,9 +1487,8 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe int _initatexit_m()
     {
-        bool expected = true;
         int result = 0;
-        if (Module1.AcquireGlobalLockScope() == expected)
+        if (Module1.AcquireGlobalLockScope())
         {
             // 128 bytes hold 32 four-byte entries, which matches the initial list size stored
             // alongside.
@@ -1549,8 +1505,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe int _initatexit_app_domain()
     {
-        bool expected = true;
-        if (Module1.AcquireGlobalLockScope() == expected)
+        if (Module1.AcquireGlobalLockScope())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
             Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());

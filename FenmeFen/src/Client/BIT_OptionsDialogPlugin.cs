@@ -51,7 +51,7 @@ namespace FenmeFen.Client
         internal static Color defaultOOBColor = Color.CornflowerBlue;
 
         private BIT_OptionsUserControl _userControl = null;
-        private bool _proertiesAvailable = true;
+        private bool _propertiesAvailable = true;
         private bool _changesPending = false;
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace FenmeFen.Client
 
                 // After this early return nothing is loaded, so the statics keep their previous
                 // values, which are false and null on first use. They are never written back.
-                _proertiesAvailable = false;
+                _propertiesAvailable = false;
                 return;
             }
 
@@ -200,7 +200,7 @@ namespace FenmeFen.Client
         /// </summary>
         private void DumpProperties()
         {
-            if (!_proertiesAvailable)
+            if (!_propertiesAvailable)
             {
                 return;
             }

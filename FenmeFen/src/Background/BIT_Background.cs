@@ -29,10 +29,10 @@ namespace FenmeFen.Background
     class BIT_Background : BackgroundPlugin
     {
         public static BIT_Background Instance;
-        private volatile ImageViewerAddonState isPlayback = ImageViewerAddonState.NOT_KNOWN;
+        private volatile ImageViewerAddonState _applicationMode = ImageViewerAddonState.NOT_KNOWN;
         private FQID _currentSelectedCamera;
-        private ConcurrentDictionary<FQID, BIT_CameraObj> _cameraInfoLookUptable = new ConcurrentDictionary<FQID, BIT_CameraObj>();
-        private ConcurrentDictionary<ImageViewerAddOn, Guid> _OverlayLookupUptable = new ConcurrentDictionary<ImageViewerAddOn, Guid>();
+        private ConcurrentDictionary<FQID, BIT_CameraObj> _cameraInfoLookupTable = new ConcurrentDictionary<FQID, BIT_CameraObj>();
+        private ConcurrentDictionary<ImageViewerAddOn, Guid> _overlayLookupTable = new ConcurrentDictionary<ImageViewerAddOn, Guid>();
         private List<ImageViewerAddOn> _activeImageViewerAddOns = new List<ImageViewerAddOn>();
         private int _selectedObject = -1;
 
@@ -129,7 +129,7 @@ namespace FenmeFen.Background
         /// <summary>
         /// Gives every active viewer exactly one empty shapes overlay at z-order 100 that follows
         /// digital zoom. An existing overlay is removed and replaced, so drawing always goes to the
-        /// newest id in _OverlayLookupUptable.
+        /// newest id in _overlayLookupTable.
         /// </summary>
         private void OverlaySetup()
         {
@@ -141,21 +141,21 @@ namespace FenmeFen.Background
                     {
                         // Overlay registration and removal lock the table itself, so the check and
                         // the replacement happen as one step with respect to the close handler.
-                        lock (_OverlayLookupUptable)
+                        lock (_overlayLookupTable)
                         {
-                            if (!_OverlayLookupUptable.ContainsKey(addon))
+                            if (!_overlayLookupTable.ContainsKey(addon))
                             {
                                 var guid = addon.ShapesOverlayAdd(new List<Shape>(), new ShapesOverlayRenderParameters
                                 {
                                     FollowDigitalZoom = true,
                                     ZOrder = 100
                                 });
-                                _OverlayLookupUptable[addon] = guid;
+                                _overlayLookupTable[addon] = guid;
                             }
                             else
                             {
-                                addon.ShapesOverlayRemove(_OverlayLookupUptable[addon]);
-                                _OverlayLookupUptable[addon] = addon.ShapesOverlayAdd(new List<Shape>(), new ShapesOverlayRenderParameters
+                                addon.ShapesOverlayRemove(_overlayLookupTable[addon]);
+                                _overlayLookupTable[addon] = addon.ShapesOverlayAdd(new List<Shape>(), new ShapesOverlayRenderParameters
                                 {
                                     FollowDigitalZoom = true,
                                     ZOrder = 100
@@ -184,11 +184,11 @@ namespace FenmeFen.Background
                         {
                             addon.ClearOverlay(_UNIFIED_OVERLAY);
 
-                            if (_OverlayLookupUptable.ContainsKey(addon))
+                            if (_overlayLookupTable.ContainsKey(addon))
                             {
                                 // The overlay is emptied rather than removed, so later drawing can
                                 // reuse the same id.
-                                addon.ShapesOverlayUpdate(_OverlayLookupUptable[addon], new List<Shape>(), new ShapesOverlayRenderParameters
+                                addon.ShapesOverlayUpdate(_overlayLookupTable[addon], new List<Shape>(), new ShapesOverlayRenderParameters
                                 {
                                     ZOrder = 100,
                                 });
@@ -221,7 +221,7 @@ namespace FenmeFen.Background
             {
                 if (message.Data.ToString() == "Playback")
                 {
-                    isPlayback = ImageViewerAddonState.PLAYBACK_MODE;
+                    _applicationMode = ImageViewerAddonState.PLAYBACK_MODE;
 
                     DisableToolBarAllToolbars();
                     DisableAllLiveConnections();
@@ -231,18 +231,18 @@ namespace FenmeFen.Background
                 }
                 else if (message.Data.ToString() == "Live")
                 {
-                    isPlayback = ImageViewerAddonState.LIVE_MODE;
+                    _applicationMode = ImageViewerAddonState.LIVE_MODE;
                     EnableAllLiveConnections();
 
 
                 }
                 else
                 {
-                    isPlayback = ImageViewerAddonState.NOT_KNOWN;
+                    _applicationMode = ImageViewerAddonState.NOT_KNOWN;
 
                     DisableToolBarAllToolbars();
                     DisableAllLiveConnections();
-                    _cameraInfoLookUptable.Clear();
+                    _cameraInfoLookupTable.Clear();
                     _currentSelectedCamera = null;
                 }
 
@@ -252,7 +252,7 @@ namespace FenmeFen.Background
 
         private void DisableToolBarAllToolbars()
         {
-            foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookUptable)
+            foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookupTable)
             {
                 DisableToolBar(cam.Key);
             }
@@ -261,7 +261,7 @@ namespace FenmeFen.Background
         private void DisableAllLiveConnections()
         {
 
-            foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookUptable)
+            foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookupTable)
             {
                 if (cam.Value.metadataSource != null)
                 {
@@ -273,7 +273,7 @@ namespace FenmeFen.Background
         private void EnableAllLiveConnections()
         {
 
-            foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookUptable)
+            foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookupTable)
             {
                 if (cam.Value.metadataSource != null)
                 {
@@ -330,12 +330,12 @@ namespace FenmeFen.Background
                 cameraViewer.StopLiveEvent -= ImageViewerAddOn_StopLiveEvent;
                 UnRegisterMouseEvents(cameraViewer);
 
-                lock (_OverlayLookupUptable)
+                lock (_overlayLookupTable)
                 {
-                    if (_OverlayLookupUptable.ContainsKey(cameraViewer))
+                    if (_overlayLookupTable.ContainsKey(cameraViewer))
                     {
-                        cameraViewer.ShapesOverlayRemove(_OverlayLookupUptable[cameraViewer]);
-                        _OverlayLookupUptable.TryRemove(cameraViewer, out Guid removedGuid);
+                        cameraViewer.ShapesOverlayRemove(_overlayLookupTable[cameraViewer]);
+                        _overlayLookupTable.TryRemove(cameraViewer, out Guid removedGuid);
                     }
                 }
 
@@ -347,7 +347,7 @@ namespace FenmeFen.Background
                     }
 
                     if (cameraViewer.CameraFQID != null && !_activeImageViewerAddOns.Any(a => cameraViewer.CameraFQID.Equals(a.CameraFQID))
-                        && _cameraInfoLookUptable.TryRemove(cameraViewer.CameraFQID, out BIT_CameraObj closedCamera) && closedCamera.metadataSource != null)
+                        && _cameraInfoLookupTable.TryRemove(cameraViewer.CameraFQID, out BIT_CameraObj closedCamera) && closedCamera.metadataSource != null)
                     {
                         closedCamera.metadataSource.Close();
                     }
@@ -430,13 +430,13 @@ namespace FenmeFen.Background
                             Instance._currentSelectedCamera = imageViewerAddOn.CameraFQID;
 
                             // create a new entry in the ui table if it does not exist
-                            if (!Instance._cameraInfoLookUptable.ContainsKey(imageViewerAddOn.CameraFQID))
+                            if (!Instance._cameraInfoLookupTable.ContainsKey(imageViewerAddOn.CameraFQID))
                             {
                                 var camObj = new BIT_CameraObj();
 
                                 // The update delegate replaces any entry added concurrently with
                                 // the new object. The last writer wins.
-                                Instance._cameraInfoLookUptable.AddOrUpdate(imageViewerAddOn.CameraFQID, camObj,
+                                Instance._cameraInfoLookupTable.AddOrUpdate(imageViewerAddOn.CameraFQID, camObj,
                                     (key, existingVal) =>
                                     {
                                         // If this delegate is invoked, then the key already exists.
@@ -484,7 +484,7 @@ namespace FenmeFen.Background
 
             if (imageViewerAddOn != null)
             {
-                if (isPlayback == ImageViewerAddonState.LIVE_MODE && imageViewerAddOn.CameraFQID != null && _cameraInfoLookUptable.ContainsKey(imageViewerAddOn.CameraFQID))
+                if (_applicationMode == ImageViewerAddonState.LIVE_MODE && imageViewerAddOn.CameraFQID != null && _cameraInfoLookupTable.ContainsKey(imageViewerAddOn.CameraFQID))
                 {
                     _current_mouse_loc = imageViewerAddOn.ConvertUserControlToRelativeImagePosition(e.Location);
                     _selectedObject = objectSelectedOverlay(_current_mouse_loc, imageViewerAddOn.CameraFQID);
@@ -504,17 +504,17 @@ namespace FenmeFen.Background
 
             if (imageViewerAddOn != null)
             {
-                if (isPlayback == ImageViewerAddonState.LIVE_MODE)
+                if (_applicationMode == ImageViewerAddonState.LIVE_MODE)
                 {
                     FQID cameraFQID = imageViewerAddOn.CameraFQID;
 
                     if (cameraFQID != null)
                     {
-                        if (_cameraInfoLookUptable.ContainsKey(imageViewerAddOn.CameraFQID))
+                        if (_cameraInfoLookupTable.ContainsKey(imageViewerAddOn.CameraFQID))
                         {
                             var pointTup = imageViewerAddOn.ConvertUserControlToRelativeImagePosition(e.Location);
 
-                            sendRcpTrackingCmd(pointTup, imageViewerAddOn.CameraFQID, _cameraInfoLookUptable[cameraFQID]._box);
+                            sendRcpTrackingCmd(pointTup, imageViewerAddOn.CameraFQID, _cameraInfoLookupTable[cameraFQID]._box);
                         }
                     }
                 }
@@ -595,11 +595,11 @@ namespace FenmeFen.Background
                 if (imageViewerAddOn.CameraFQID != null) // new fqid - are there metadata streams at that position?
                 {
 
-                    if (!Instance._cameraInfoLookUptable.ContainsKey(imageViewerAddOn.CameraFQID))
+                    if (!Instance._cameraInfoLookupTable.ContainsKey(imageViewerAddOn.CameraFQID))
                     {
                         var camObj = new BIT_CameraObj();
 
-                        Instance._cameraInfoLookUptable.AddOrUpdate(imageViewerAddOn.CameraFQID, camObj,
+                        Instance._cameraInfoLookupTable.AddOrUpdate(imageViewerAddOn.CameraFQID, camObj,
                             (key, existingVal) =>
                             {
                                 // If this delegate is invoked, then the key already exists.
@@ -633,7 +633,7 @@ namespace FenmeFen.Background
                 {
                     // Throws KeyNotFoundException when the camera has no entry. The exception is
                     // swallowed, and the unified overlay is still cleared below.
-                    currentCameraObj = _cameraInfoLookUptable[imageViewerAddOn.CameraFQID];
+                    currentCameraObj = _cameraInfoLookupTable[imageViewerAddOn.CameraFQID];
 
                     if (currentCameraObj.metadataReplaySource != null)
                     {
@@ -660,31 +660,31 @@ namespace FenmeFen.Background
         }
 
         /// <summary>
-        /// Finds the camera object in our lookup table based on the metadata source
+        /// Finds the cameras in our lookup table based on the metadata source
         /// </summary>
         /// <param name="src"></param>
         /// <returns></returns>
-        List<FQID> getTupleFromMetadataLive(MetadataLiveSource src)
+        List<FQID> getCamerasFromMetadataLive(MetadataLiveSource src)
         {
-            List<FQID> temp = new List<FQID>();
+            List<FQID> cameras = new List<FQID>();
 
-            lock (_cameraInfoLookUptable)
+            lock (_cameraInfoLookupTable)
             {
-                foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookUptable)
+                foreach (KeyValuePair<FQID, BIT_CameraObj> cam in _cameraInfoLookupTable)
                 {
                     if (cam.Value.metadataSource == src)
                     {
-                        temp.Add(cam.Key);
+                        cameras.Add(cam.Key);
                     }
                 }
             }
 
-            return temp;
+            return cameras;
         }
 
         private void EnableToolBar(FQID cameraFQID)
         {
-            if (isPlayback == ImageViewerAddonState.LIVE_MODE)
+            if (_applicationMode == ImageViewerAddonState.LIVE_MODE)
             {
 
                 VideoOS.Platform.Messaging.Message message = new VideoOS.Platform.Messaging.Message("BIT.ToolBar");
@@ -721,12 +721,12 @@ namespace FenmeFen.Background
         /// </summary>
         private int objectSelectedOverlay(Tuple<double, double> _relative_loc, FQID camera)
         {
-            if (isPlayback == ImageViewerAddonState.LIVE_MODE && camera != null)
+            if (_applicationMode == ImageViewerAddonState.LIVE_MODE && camera != null)
             {
-                if (_cameraInfoLookUptable.ContainsKey(camera))
+                if (_cameraInfoLookupTable.ContainsKey(camera))
                 {
 
-                    var clicked_box = _cameraInfoLookUptable[camera]._box.query_with_point(_current_mouse_loc.Item1, _current_mouse_loc.Item2);
+                    var clicked_box = _cameraInfoLookupTable[camera]._box.query_with_point(_current_mouse_loc.Item1, _current_mouse_loc.Item2);
                     if (clicked_box.HasValue)
                     {
                         return clicked_box.Value._object_id;
@@ -794,11 +794,11 @@ namespace FenmeFen.Background
                     // An existing entry is replaced by a fresh camera object that carries the new
                     // sources, so the old live source is closed and the old decoder and shapes are
                     // dropped. A camera seen for the first time gets an entry that carries them too.
-                    if (_cameraInfoLookUptable.ContainsKey(cameraFQID)) // create a new cam obj
+                    if (_cameraInfoLookupTable.ContainsKey(cameraFQID)) // create a new cam obj
                     {
                         BIT_CameraObj value = null;
 
-                        var removeSucc = _cameraInfoLookUptable.TryRemove(cameraFQID, out value);
+                        var removeSucc = _cameraInfoLookupTable.TryRemove(cameraFQID, out value);
                         // The replaced entry's live source is closed, so it stops streaming.
                         if (value != null && value.metadataSource != null)
                         {
@@ -809,7 +809,7 @@ namespace FenmeFen.Background
                         newCamObj.metadataSource = liveSrc;
                         newCamObj.metadataReplaySource = replaySrc;
 
-                        var AddUpdateSucc = _cameraInfoLookUptable.AddOrUpdate(cameraFQID, newCamObj,
+                        var AddUpdateSucc = _cameraInfoLookupTable.AddOrUpdate(cameraFQID, newCamObj,
                             (key, existingVal) =>
                             {
                                 // If this delegate is invoked, then the key already exists.
@@ -835,7 +835,7 @@ namespace FenmeFen.Background
                         camObj.metadataSource = liveSrc;
                         camObj.metadataReplaySource = replaySrc;
 
-                        _cameraInfoLookUptable.TryAdd(cameraFQID, camObj);
+                        _cameraInfoLookupTable.TryAdd(cameraFQID, camObj);
                     }
 
                     try
@@ -872,7 +872,7 @@ namespace FenmeFen.Background
                         replaySrc = null;
 
                         BIT_CameraObj value = null;
-                        _cameraInfoLookUptable.TryRemove(cameraFQID, out value);
+                        _cameraInfoLookupTable.TryRemove(cameraFQID, out value);
                     }
                 }
             }
@@ -887,17 +887,17 @@ namespace FenmeFen.Background
         /// <param name="imageViewerAddOn"></param>
         private void analyzeMetadataStream(MetadataLiveSource sender, VideoOS.Platform.Metadata.MetadataContent e, ImageViewerAddOn imageViewerAddOn)
         {
-            var availTuples = getTupleFromMetadataLive(sender);
+            var cameras = getCamerasFromMetadataLive(sender);
 
-            if (availTuples.Count > 0)
+            if (cameras.Count > 0)
             {
-                if (availTuples[0] != null)
+                if (cameras[0] != null)
                 {
                     // Only the first camera that shares this live source is used for decoding.
                     // With no matching camera, or after the camera entry was replaced, the packet
                     // is ignored.
-                    CVCDDecoder vcd = _cameraInfoLookUptable[availTuples[0]]._vcdDec;
-                    _cameraInfoLookUptable[availTuples[0]].clearBoundingBox();
+                    CVCDDecoder vcd = _cameraInfoLookupTable[cameras[0]]._vcdDec;
+                    _cameraInfoLookupTable[cameras[0]].clearBoundingBox();
 
                     // try to decode packet
                     try
@@ -952,7 +952,7 @@ namespace FenmeFen.Background
             // decoder goes on receiving packets.
             var vcdObj = vcd.getObjects();//TAKE A SNAP SHOT OF THE WHOLE LIST
 
-            _cameraInfoLookUptable.TryGetValue(imageViewerAddOn.CameraFQID, out BIT_CameraObj currObj);
+            _cameraInfoLookupTable.TryGetValue(imageViewerAddOn.CameraFQID, out BIT_CameraObj currObj);
 
             if (currObj != null)
             {
@@ -1134,51 +1134,51 @@ namespace FenmeFen.Background
 
                                 // Atan2 returns -180..180 degrees after conversion, so negative
                                 // angles are shifted by 360 to get 0..359.
-                                int rad = Convert.ToInt32(Math.Atan2(dy, dx) * 180 / Math.PI);
+                                int degrees = Convert.ToInt32(Math.Atan2(dy, dx) * 180 / Math.PI);
 
-                                if (rad < 0)
+                                if (degrees < 0)
                                 {
-                                    rad += 360;
+                                    degrees += 360;
                                 }
 
                                 int x1, y1;
 
                                 // Each 90 degree sector maps to one edge of the view. The position
                                 // along that edge is linear in the angle, height/90 or width/90
-                                // pixels per degree. For example, with height 900 and rad 330, y1
-                                // = 900/90*15 = 150 on the right edge.
-                                if (rad > 315 || rad <= 45)
+                                // pixels per degree. For example, with height 900 and 330 degrees,
+                                // y1 = 900/90*15 = 150 on the right edge.
+                                if (degrees > 315 || degrees <= 45)
                                 {
 
                                     x1 = width - BB_W;
 
-                                    if (rad > 315)
+                                    if (degrees > 315)
                                     {
-                                        y1 = Math.Max(Convert.ToInt32((Convert.ToDouble(height) / 90 * Convert.ToDouble(rad - 315))), 0);
+                                        y1 = Math.Max(Convert.ToInt32((Convert.ToDouble(height) / 90 * Convert.ToDouble(degrees - 315))), 0);
                                     }
                                     else
                                     {
-                                        y1 = Math.Max(Convert.ToInt32((Convert.ToDouble(height) / 90 * Convert.ToDouble(rad + 45))), 0);
+                                        y1 = Math.Max(Convert.ToInt32((Convert.ToDouble(height) / 90 * Convert.ToDouble(degrees + 45))), 0);
                                     }
                                 }
-                                else if (rad > 45 && rad <= 135)
+                                else if (degrees > 45 && degrees <= 135)
                                 {
                                     y1 = height - BB_H;
 
-                                    x1 = Math.Max(width - Convert.ToInt32((Convert.ToDouble(width) / 90 * Convert.ToDouble(rad - 45))) - BB_W / 2, 0);
+                                    x1 = Math.Max(width - Convert.ToInt32((Convert.ToDouble(width) / 90 * Convert.ToDouble(degrees - 45))) - BB_W / 2, 0);
                                 }
-                                else if (rad > 135 && rad <= 225)
+                                else if (degrees > 135 && degrees <= 225)
                                 {
                                     x1 = 0;
 
-                                    y1 = Math.Max(height - Convert.ToInt32((Convert.ToDouble(height) / 90 * Convert.ToDouble(rad - 135))), 0);
+                                    y1 = Math.Max(height - Convert.ToInt32((Convert.ToDouble(height) / 90 * Convert.ToDouble(degrees - 135))), 0);
                                 }
                                 else
                                 {
 
                                     y1 = 0;
 
-                                    x1 = Math.Max(Convert.ToInt32((Convert.ToDouble(width) / 90 * Convert.ToDouble(rad - 225))) - BB_W / 2, 0);
+                                    x1 = Math.Max(Convert.ToInt32((Convert.ToDouble(width) / 90 * Convert.ToDouble(degrees - 225))) - BB_W / 2, 0);
                                 }
                                 // The final clamp keeps the whole marker inside the paint area,
                                 // whatever the sector formulas produced.
@@ -1204,9 +1204,9 @@ namespace FenmeFen.Background
 
                 // A viewer with no registered shapes overlay, for example one already closed,
                 // still updates its camera object's shapes but shows nothing.
-                if (_OverlayLookupUptable.ContainsKey(imageViewerAddOn))
+                if (_overlayLookupTable.ContainsKey(imageViewerAddOn))
                 {
-                    imageViewerAddOn.ShapesOverlayUpdate(_OverlayLookupUptable[imageViewerAddOn], shapesOverlayToDraw);
+                    imageViewerAddOn.ShapesOverlayUpdate(_overlayLookupTable[imageViewerAddOn], shapesOverlayToDraw);
                 }
             }
         }

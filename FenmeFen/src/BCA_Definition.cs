@@ -105,10 +105,10 @@ namespace FenmeFen
 
             // Manifest resource names are the assembly name followed by the folder path in dots,
             // for example "FenmeFen.Resources.Ixdalin_IntelligentTracker_16.png".
-            Stream tidyStream = myAssembly.GetManifestResourceStream(nameSpace + ".Resources.Ixdalin_IntelligentTracker_16.png");
-            if (tidyStream != null)
+            Stream treeNodeStream = myAssembly.GetManifestResourceStream(nameSpace + ".Resources.Ixdalin_IntelligentTracker_16.png");
+            if (treeNodeStream != null)
             {
-                _treeNodeImage = Image.FromStream(tidyStream);
+                _treeNodeImage = Image.FromStream(treeNodeStream);
             }
             else
             {

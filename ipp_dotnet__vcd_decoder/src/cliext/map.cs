@@ -76,7 +76,7 @@ namespace cliext
 
         public MapIterator find(TKey key)
         {
-            return new MapIterator { _Mynode = (MapNode)node(key) ?? _Myhead };
+            return new MapIterator { _Mynode = node(key) ?? _Myhead };
         }
 
         public TValue this[TKey key]

@@ -369,11 +369,7 @@ internal partial class Module1
                 }
             }
             // A previous extra array is released before its address is replaced.
-            int previousAddress = *(int*)((IntPtr)self + 132);
-            if (previousAddress != 0)
-            {
-                Module1.DeleteArray((void*)previousAddress);
-            }
+            Module1.ReleaseFireZones(self);
             *(int*)((IntPtr)self + 132) = (int)result;
         }
         else
